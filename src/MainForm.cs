@@ -31,6 +31,7 @@ namespace NorteZo
             {
                 Dock = DockStyle.Top,
                 AutoEllipsis = true,
+                Height = 40,
                 Padding = new Padding(14, 12, 14, 6),
                 Text = "downloadportal.example-Checker – Abgleich der lokalen Software mit der Open-Source-Sammlung von downloadportal.example."
             };
@@ -71,6 +72,7 @@ namespace NorteZo
                 Dock = DockStyle.Bottom,
                 AutoEllipsis = true,
                 ForeColor = Color.Gray,
+                Height = 40,
                 Padding = new Padding(14, 6, 14, 12),
                 Text = "Alle Abgleiche laufen lokal auf Ihrem Rechner – es werden keine Daten an downloadportal.example übertragen. Nur die Links zu den Download-Seiten werden bei Klick im Browser geöffnet."
             };

@@ -23,6 +23,11 @@ namespace NorteZo
         /// Single characters are not words here, so "7-Zip" yields only "zip".
         /// </summary>
         private static readonly Regex WordSplit = new Regex("[a-z0-9]{2,}", RegexOptions.Compiled);
+        /// <summary>
+        /// The start of a dotted version number, so "Python 3.14.7 (64-bit)" has the words of
+        /// "Python " before it.
+        /// </summary>
+        private static readonly Regex VersionStart = new Regex(@"\d+\.\d", RegexOptions.Compiled);
 
         /// <summary>
         /// The built-in fallback list, in the same format as the live manifest, with short field
@@ -232,11 +237,13 @@ namespace NorteZo
         /// Matching runs three tests per installed entry and returns the first entry that passes
         /// any of them, so the order of the dictionary values decides between several candidates.
         /// The tests are: an exact match of the normalized names; the tool's normalized name
-        /// contained in the program's, but only from four characters on; or one shared word of at
-        /// least three characters. For example, "7-Zip" normalizes to "7zip" (four characters), so
-        /// "7-Zip 26.02 (x64)" -&gt; "7zip2602x64" matches by containment. A two-character key such
-        /// as "jan" from "Jan" is three characters and skips containment, and must match exactly or
-        /// by the word "jan".
+        /// contained in the program's, but only from four characters on; or all the words of one
+        /// name found among the other's, counting words of at least three characters and the
+        /// program's only before its version number, so that one shared vendor or generic word
+        /// such as "microsoft" or "windows" is not enough. For example, "7-Zip" normalizes to
+        /// "7zip" (four characters), so "7-Zip 26.02 (x64)" -&gt; "7zip2602x64" matches by
+        /// containment. A two-character key such as "jan" from "Jan" is three characters and
+        /// skips containment, and must match exactly or by the word "jan".
         /// </summary>
         private static ProgramInfo FindMatch(ToolItem tool, List<ProgramInfo> installed)
         {
@@ -245,18 +252,19 @@ namespace NorteZo
             // treated as not installed.
             if (key.Length == 0) return null;
             var tokens = Tokens(tool.Name);
+            tokens.RemoveWhere(t => t.Length < 3);
             foreach (ProgramInfo p in installed)
             {
                 string n = Normalize(p.Name);
                 if (n == key) return p;
                 if (key.Length >= 4 && n.Contains(key)) return p;
-                // A tool whose name has no word of two or more characters skips the word test
+                // A tool whose name has no word of three or more characters skips the word test
                 // entirely.
                 if (tokens.Count > 0)
                 {
-                    var nTokens = Tokens(p.Name);
-                    foreach (string t in tokens)
-                        if (t.Length >= 3 && nTokens.Contains(t)) return p;
+                    var nTokens = Tokens(VersionStart.Split(p.Name)[0]);
+                    nTokens.RemoveWhere(t => t.Length < 3);
+                    if (tokens.IsSubsetOf(nTokens) || (nTokens.Count > 0 && nTokens.IsSubsetOf(tokens))) return p;
                 }
             }
             return null;

@@ -76,19 +76,22 @@ namespace NorteZo.Tests
             {
                 reg.Add(Registry.CurrentUser, "jan", "JAN", "0.8.4");
                 reg.Add(Registry.CurrentUser, "7zip", "7-Zip 26.02 (x64)", "26.02");
-                reg.Add(Registry.CurrentUser, "firefox", "Firefox Developer Edition", "155.0b2");
+                reg.Add(Registry.CurrentUser, "python", "Python 3.14.7 (64-bit)", "3.14.7");
                 reg.Add(Registry.CurrentUser, "mpvnet", "mpvnet", "7.1");
                 reg.Add(Registry.CurrentUser, "dbtools", "DB Tools", "1.0");
+                reg.Add(Registry.CurrentUser, "edge", "Microsoft Edge", "143.0");
 
                 ScanResult res = Checker.Build("");
 
                 Assert.Equal("0.8.4", Tool(res, "Jan").LocalVersion);
                 Assert.Equal("26.02", Tool(res, "7-Zip").LocalVersion);
-                Assert.Equal("155.0b2", Tool(res, "Mozilla Firefox").LocalVersion);
-                Assert.True(Tool(res, "Jan").Installed && Tool(res, "7-Zip").Installed && Tool(res, "Mozilla Firefox").Installed);
+                Assert.Equal("3.14.7", Tool(res, "Python für Windows").LocalVersion);
+                Assert.True(Tool(res, "Jan").Installed && Tool(res, "7-Zip").Installed && Tool(res, "Python für Windows").Installed);
                 // "mpv" is too short to be found inside "mpvnet", and "DB" too short a shared word.
                 Assert.False(Tool(res, "mpv").Installed);
                 Assert.False(Tool(res, "DB Browser for SQLite").Installed);
+                // One shared vendor word is not enough.
+                Assert.False(Tool(res, "Microsoft PowerToys").Installed);
             }
         }
 

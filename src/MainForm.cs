@@ -245,10 +245,7 @@ namespace NorteZo
             lblStatus.Text = installedCount + " von " + items.Count +
                 " Programmen sind installiert, " + (items.Count - installedCount) + " werden empfohlen. " +
                 "Programmliste " + source + ".";
-            {
-                var lbl = lblStatus;
-                lbl.Text += " Registrierungseinträge gefunden: " + res.ProgramCount + ".";
-            }
+            lblStatus.Text += " Registrierungseinträge gefunden: " + res.ProgramCount + ".";
         }
 
         /// <summary>

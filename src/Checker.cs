@@ -194,16 +194,14 @@ namespace NorteZo
                             using (RegistryKey sk = uk.OpenSubKey(sub))
                             {
                                 if (sk == null) continue;
-                                object dn = sk.GetValue("DisplayName");
-                                string display = dn as string;
+                                string display = sk.GetValue("DisplayName") as string;
                                 // Entries without a string DisplayName are skipped, and so are
                                 // names over 120 characters. A non-string value, for example a
                                 // number, also counts as missing here.
                                 if (string.IsNullOrEmpty(display) || display.Length > 120) continue;
-                                object dv = sk.GetValue("DisplayVersion");
                                 // A missing or non-string DisplayVersion becomes "", which is the
                                 // value the merge below treats as "no version yet".
-                                string version = (dv as string) ?? "";
+                                string version = (sk.GetValue("DisplayVersion") as string) ?? "";
                                 // The dictionary key is the normalized display name, so entries
                                 // that differ only in case, spaces or punctuation across hives or
                                 // subkeys merge into one ProgramInfo. For example, "Mozilla

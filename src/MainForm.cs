@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
@@ -194,7 +195,7 @@ namespace NorteZo
             }
 
             // The list is sorted as a copy, so the manifest's own order is left unchanged.
-            var items = new System.Collections.Generic.List<ToolItem>(manifest.Tools);
+            var items = new List<ToolItem>(manifest.Tools);
             items.Sort((a, b) =>
             {
                 // Installed programs come first, then by name using ordinal comparison, which is

@@ -240,8 +240,8 @@ namespace NorteZo
         /// program's only before its version number, so that one shared vendor or generic word
         /// such as "microsoft" or "windows" is not enough. For example, "7-Zip" normalizes to
         /// "7zip" (four characters), so "7-Zip 26.02 (x64)" -&gt; "7zip2602x64" matches by
-        /// containment. A two-character key such as "jan" from "Jan" is three characters and
-        /// skips containment, and must match exactly or by the word "jan".
+        /// containment. A shorter key such as "jan" from "Jan" skips containment, and must match
+        /// exactly or by the word "jan".
         /// </summary>
         private static ProgramInfo FindMatch(ToolItem tool, List<ProgramInfo> installed)
         {
